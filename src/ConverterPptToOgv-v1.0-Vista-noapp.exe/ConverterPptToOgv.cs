@@ -50,7 +50,7 @@ namespace PptConverter{
 		               File.AppendAllText("log.txt", "\n\rProvo a creare la cartella per le slide "+CurrentOutputDir);
 		               Directory.CreateDirectory(CurrentOutputDir);
 		               File.AppendAllText("log.txt", "\n\rCartella Creata");
-		               int slideNumber=PowerPointDump.Instance.MyDump(FilePathName, CurrentOutputDir , 800, 600);
+		               int slideNumber=PowerPointDump.PowerPointDump.Instance.MyDump(FilePathName, CurrentOutputDir , 800, 600);
 		               File.AppendAllText("log.txt", "\n\rCreate "+slideNumber+"slides");
 		            }
 		            XmlAppendNode(FilePathName, OutputDir, CurrentOutputDir, Account, User, Description);
