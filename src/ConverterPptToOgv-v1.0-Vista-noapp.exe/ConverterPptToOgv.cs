@@ -81,8 +81,8 @@ namespace PptConverter{
                       sesso=sesso.Replace('?','_');
                       sesso=sesso.Replace('#','_');
                       sesso=sesso.Replace(':','_');
-		   }while(Directory.Exists(BaseOutputDir + "\\" + sesso));
-		   return BaseOutputDir + "\\" + sesso;
+		   }while(Directory.Exists(Path.Combine(BaseOutputDir, sesso)));
+		   return Path.Combine(BaseOutputDir, sesso);
 		}
 		
 		static void XmlCreateMainXml(){

@@ -53,7 +53,7 @@ namespace PptConverter.PowerPointDump{
      		for(int i=1;i<=numSlides;i++){
      			System.Threading.Thread.Sleep(50);
      			Bitmap bitmap=ScreenCapturing.GetWindowCaptureAsBitmap(windowHandle);     			
-     			System.IO.FileStream f=new System.IO.FileStream(outpath+"\\"+"slide"+i+".png", System.IO.FileMode.Create);
+     			System.IO.FileStream f=new System.IO.FileStream(System.IO.Path.Combine(outpath, "slide"+i+".png"), System.IO.FileMode.Create);
 				bitmap.Save(f, System.Drawing.Imaging.ImageFormat.Png);
 				f.Close();
 				bitmap.Dispose();
@@ -65,16 +65,16 @@ namespace PptConverter.PowerPointDump{
 		}
         public int MyDump(string path, string outpath, int width, int height){
         	try{
-        		 XmlTextWriter writer =new XmlTextWriter(Environment.CurrentDirectory+"\\"+outpath+"\\"+"list.xml", Encoding.UTF8);
+        		 XmlTextWriter writer =new XmlTextWriter(System.IO.Path.Combine(Environment.CurrentDirectory, outpath, "list.xml"), Encoding.UTF8);
 	          	writer.Formatting=Formatting.Indented;
 	          	writer.WriteStartDocument();
 	          	writer.WriteStartElement("documents");
 
 	            PowerPoint.Application ppApp=new PowerPoint.ApplicationClass();
-	            PowerPoint.Presentation ppPres=ppApp.Presentations.Open(Environment.CurrentDirectory+"\\"+path, MsoTriState.msoFalse, MsoTriState.msoTrue, MsoTriState.msoFalse);
+	            PowerPoint.Presentation ppPres=ppApp.Presentations.Open(System.IO.Path.Combine(Environment.CurrentDirectory, path), MsoTriState.msoFalse, MsoTriState.msoTrue, MsoTriState.msoFalse);
 	    		for (int i=1; i<=ppPres.Slides.Count; i++){
-		    		string message=outpath+"\\"+i+".jpg";
-		    	    ppPres.Slides.Item(i).Export(Environment.CurrentDirectory+"\\"+message,"jpg",width,height);
+		    		string message=System.IO.Path.Combine(outpath, i+".jpg");
+		    	    ppPres.Slides.Item(i).Export(System.IO.Path.Combine(Environment.CurrentDirectory, message),"jpg",width,height);
 					writer.WriteStartElement("slide");
 					writer.WriteAttributeString("id", i.ToString());
 					writer.WriteAttributeString("name", System.IO.Path.GetFileName(message));
