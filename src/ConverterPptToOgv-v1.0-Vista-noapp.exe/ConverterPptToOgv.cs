@@ -53,7 +53,7 @@ namespace PptConverter{
 		               int slideNumber=PowerPointDump.PowerPointDump.Instance.MyDump(FilePathName, CurrentOutputDir , 800, 600);
 		               File.AppendAllText("log.txt", "\n\rCreate "+slideNumber+"slides");
 		            }
-		            XmlAppendNode(FilePathName, OutputDir, CurrentOutputDir, Account, User, Description);
+		            XmlAppendNode(FilePathName, FileName, OutputDir, Account, User, Description);
 		         }else{
 		            Console.WriteLine("Attenzione il file "+FilePathName+"non esiste");
 		            File.AppendAllText("log.txt", "Main: Attenzione il file "+FilePathName+"non esiste");

@@ -64,13 +64,15 @@ namespace PptConverter.PowerPointDump{
      		return numSlides;
 		}
         public int MyDump(string path, string outpath, int width, int height){
+        	XmlTextWriter writer=null;
+        	PowerPoint.Application ppApp=null;
         	try{
-        		 XmlTextWriter writer =new XmlTextWriter(System.IO.Path.Combine(Environment.CurrentDirectory, outpath, "list.xml"), Encoding.UTF8);
+        		 writer =new XmlTextWriter(System.IO.Path.Combine(Environment.CurrentDirectory, outpath, "list.xml"), Encoding.UTF8);
 	          	writer.Formatting=Formatting.Indented;
 	          	writer.WriteStartDocument();
 	          	writer.WriteStartElement("documents");
 
-	            PowerPoint.Application ppApp=new PowerPoint.ApplicationClass();
+	            ppApp=new PowerPoint.ApplicationClass();
 	            PowerPoint.Presentation ppPres=ppApp.Presentations.Open(System.IO.Path.Combine(Environment.CurrentDirectory, path), MsoTriState.msoFalse, MsoTriState.msoTrue, MsoTriState.msoFalse);
 	    		for (int i=1; i<=ppPres.Slides.Count; i++){
 		    		string message=System.IO.Path.Combine(outpath, i+".jpg");
@@ -90,6 +92,8 @@ namespace PptConverter.PowerPointDump{
 				return ppPres.Slides.Count;
         	}catch(Exception e){
         		System.IO.File.AppendAllText("log.txt", "PowerpointDump.myDump() error");
+        		if(writer!=null) writer.Close();
+        		if(ppApp!=null) ppApp.Quit();
          		return 0;
         	}
         }

@@ -67,26 +67,33 @@ namespace PptConverter.Tests{
 			XmlElement[] uploads=Uploads();
 			Assert.Equal(2, uploads.Length);
 			Assert.Equal("deck.ppt", uploads[0].GetAttribute("filePath"));
-			Assert.Equal("upload/slides", uploads[0].GetAttribute("fileName"));
+			Assert.Equal("deck.ppt", uploads[0].GetAttribute("fileName"));
 			Assert.Equal("true", uploads[0].GetAttribute("converted"));
-			Assert.Equal(deck, uploads[0].GetAttribute("outputDir"));
+			Assert.Equal("upload/slides", uploads[0].GetAttribute("outputDir"));
 			Assert.Equal("acc uno", uploads[0].GetAttribute("account"));
 			Assert.Equal("31", uploads[0].GetAttribute("user"));
 			Assert.Equal("Prima prova", uploads[0].GetAttribute("description"));
 			Assert.Equal("true", uploads[1].GetAttribute("converted"));
+
+			// a deck that PowerPoint can't open still leaves a closed list.xml behind
+			Directory.CreateDirectory("refused");
+			Assert.Equal(0, PowerPointDump.PowerPointDump.Instance.MyDump("assente.ppt", "refused", 800, 600));
+			list.Load(Path.Combine("refused", "list.xml"));
+			Assert.Equal(0, list.SelectNodes("/documents/slide").Count);
 		}
 
 		[Fact]
 		public void RecordsFilesThatAreNotPowerPoint(){
-			File.WriteAllText("notes.txt", "testo");
+			Directory.CreateDirectory("in");
+			File.WriteAllText("in/notes.txt", "testo");
 			File.WriteAllText("b.doc", "testo");
-			Assert.Equal(0, Run("notes.txt", "12", "conto", "out", "note"));
+			Assert.Equal(0, Run("in/notes.txt", "12", "conto", "out", "note"));
 			Assert.Equal(0, Run("b.doc"));
 
 			Assert.Empty(Directory.GetDirectories("convertedFiles"));
 			XmlElement[] uploads=Uploads();
 			Assert.Equal(2, uploads.Length);
-			Assert.Equal("<upload filePath=\"notes.txt\" fileName=\"out\" converted=\"false\" outputDir=\"convertedFiles\" account=\"conto\" user=\"12\" description=\"note\" />",
+			Assert.Equal("<upload filePath=\"in/notes.txt\" fileName=\"notes.txt\" converted=\"false\" outputDir=\"out\" account=\"conto\" user=\"12\" description=\"note\" />",
 				uploads[0].OuterXml);
 			Assert.Equal("b.doc", uploads[1].GetAttribute("filePath"));
 		}
