@@ -68,21 +68,21 @@ namespace PptConverter{
 
 		static string GeneratePathName(string NomeFile ,string BaseOutputDir){
 		    int i=0;
-		    string sesso=""; 
+		    string folderName=""; 
 		    do{
-		      sesso= NomeFile + "-" + DateTime.Now.ToString() + "-" + new Random(999999999).GetHashCode().ToString() +"-" +
+		      folderName= NomeFile + "-" + DateTime.Now.ToString() + "-" + new Random(999999999).GetHashCode().ToString() +"-" +
 		           new Random(999999999).GetHashCode().ToString() +"-"+
 		           new Random(999999999).GetHashCode().ToString();
 		      i=i+1;
-                      sesso=sesso.Replace('.','_');
-                      sesso=sesso.Replace(' ','_');
-                      sesso=sesso.Replace('/','_');
-                      sesso=sesso.Replace('*','_');
-                      sesso=sesso.Replace('?','_');
-                      sesso=sesso.Replace('#','_');
-                      sesso=sesso.Replace(':','_');
-		   }while(Directory.Exists(Path.Combine(BaseOutputDir, sesso)));
-		   return Path.Combine(BaseOutputDir, sesso);
+                      folderName=folderName.Replace('.','_');
+                      folderName=folderName.Replace(' ','_');
+                      folderName=folderName.Replace('/','_');
+                      folderName=folderName.Replace('*','_');
+                      folderName=folderName.Replace('?','_');
+                      folderName=folderName.Replace('#','_');
+                      folderName=folderName.Replace(':','_');
+		   }while(Directory.Exists(Path.Combine(BaseOutputDir, folderName)));
+		   return Path.Combine(BaseOutputDir, folderName);
 		}
 		
 		static void XmlCreateMainXml(){
