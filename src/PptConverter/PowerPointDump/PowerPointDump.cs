@@ -75,13 +75,13 @@ namespace PptConverter.PowerPointDump{
 	            ppApp=new PowerPoint.ApplicationClass();
 	            PowerPoint.Presentation ppPres=ppApp.Presentations.Open(System.IO.Path.Combine(Environment.CurrentDirectory, path), MsoTriState.msoFalse, MsoTriState.msoTrue, MsoTriState.msoFalse);
 	    		for (int i=1; i<=ppPres.Slides.Count; i++){
-		    		string message=System.IO.Path.Combine(outpath, i+".jpg");
-		    	    ppPres.Slides.Item(i).Export(System.IO.Path.Combine(Environment.CurrentDirectory, message),"jpg",width,height);
+		    		string slidePath=System.IO.Path.Combine(outpath, i+".jpg");
+		    	    ppPres.Slides.Item(i).Export(System.IO.Path.Combine(Environment.CurrentDirectory, slidePath),"jpg",width,height);
 					writer.WriteStartElement("slide");
 					writer.WriteAttributeString("id", i.ToString());
-					writer.WriteAttributeString("name", System.IO.Path.GetFileName(message));
+					writer.WriteAttributeString("name", System.IO.Path.GetFileName(slidePath));
 					//scrivo la directory con /
-					writer.WriteAttributeString("path_name", (message.Replace('\\','/')));
+					writer.WriteAttributeString("path_name", (slidePath.Replace('\\','/')));
 					writer.WriteEndElement();
 
 		    	}
