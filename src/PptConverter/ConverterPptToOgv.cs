@@ -42,7 +42,7 @@ namespace PptConverter{
 		         }
 
 		         if(File.Exists(FilePathName)){
-		            //Creo la cartella che conterr’ le slide (se il file è di tipo PowerPoint)
+		            //Creo la cartella che conterrà le slide (se il file è di tipo PowerPoint)
 		            string CurrentOutputDir=RootOutputDir;
 		            if(isPowerPointFile(FilePathName)){
 		               //La creazione della cartella avviene sempre in un path unico
